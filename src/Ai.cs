@@ -481,4 +481,23 @@ namespace StreetTalkMod
             return t.Length == 0 ? null : t;
         }
     }
+
+    // One question for the AI. Prompt.Build fills who is asked and what was said; Ai.Ask copies
+    // the settings in, so a request in flight keeps the ones it started with.
+    internal sealed class AiAsk
+    {
+        public int Ticket;
+        public string Name, Full, System;
+        public readonly List<(bool player, string text)> Turns = new List<(bool player, string text)>();
+        public string Mode, Key, Model, Url;
+        public float Timeout;
+    }
+
+    // What came back for one ticket: the text, or why there is none.
+    internal sealed class AiAnswer
+    {
+        public int Ticket;
+        public string Text, Error;
+        public double Seconds;
+    }
 }

@@ -673,7 +673,7 @@ internal static class Brain
         if (s.Pursuit > 0) return Pick(c, "wantedtownie", Lines.WantedTownie);
         if (s.Role == Role.Customer && s.Known && s.Addiction > 0.55f && c.R.Next(2) == 0) return Pick(c, "gcraving", Lines.GreetCraving);
         // Late at night a plain townsperson is irritated 6 times in 10.
-        if (s.LateNight && s.Role == Role.None && c.R.Next(10) < 6) { m.Annoy += 0.05f; return Pick(c, "glate", Lines.GreetLate); }
+        if (s.LateNight && s.Role == Role.Townie && c.R.Next(10) < 6) { m.Annoy += 0.05f; return Pick(c, "glate", Lines.GreetLate); }
 
         // Days since the last talk, or -1 when LastDay is below zero.
         int sinceTalk = m.D.LastDay >= 0 ? s.DayIndex - m.D.LastDay : -1;
@@ -1600,7 +1600,7 @@ internal static class Brain
             if (m.LatestFact("job") == null && s.Role != Role.Cop) asks.Add(("So what do you do, anyway?", Ask.Job));
             if (c.T.Humor > 0.45f) asks.Add(("Want to hear a joke?", Ask.Joke));
             asks.Add(("Do you like {hobby}?", Ask.LikeHobby));
-            if (s.Role == Role.None || s.Role == Role.Customer) asks.Add(("You from around here?", Ask.YesNo));
+            if (s.Role == Role.Townie || s.Role == Role.Customer) asks.Add(("You from around here?", Ask.YesNo));
 
             var (line, ask) = asks[c.R.Next(asks.Count)];
             string key = "ask" + ask;
@@ -1782,3 +1782,14 @@ internal static class Brain
             .Replace("{crew}", string.IsNullOrEmpty(s.Kind) ? "my crew" : s.Kind);
     }
 }
+
+/// <summary>
+/// What someone is to the player. People.RoleOf decides it; an ordinary townsperson is Townie.
+/// </summary>
+internal enum Role { Townie, Customer, Dealer, Supplier, Worker, Crew, Cop, Fighter, Staff, Cook, Rival, Guard }
+
+/// <summary>
+/// A question they asked, so the next line is read as its answer. The key of an asked question is
+/// "ask" plus the member's name.
+/// </summary>
+internal enum Ask { None, Name, HowAreYou, Job, Joke, LikeHobby, YesNo, Help }

@@ -73,7 +73,7 @@ namespace StreetTalkMod
             float b = (T.Warm - 0.5f) * 0.4f - T.Grumpy * 0.25f + D.Warmth * 0.3f;
             if (s.Unpaid) b -= 0.3f;
             if (s.Wet) b -= 0.1f;
-            if (s.LateNight && s.Role == Role.Citizen) b -= 0.15f;
+            if (s.LateNight && s.Role == Role.Townie) b -= 0.15f;
             if (s.Role == Role.Customer && s.Addiction > 0.6f) b -= 0.1f;
             return Mathf.Clamp(b, -0.8f, 0.8f);
         }

@@ -43,6 +43,37 @@ namespace StreetTalkMod
 
         private static IntPtr Slot(IntPtr obj, int i) { return Marshal.ReadIntPtr(Marshal.ReadIntPtr(obj), i * IntPtr.Size); }
 
+        // The vtable methods used here, each taking the object pointer first and returning an HRESULT.
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)] private delegate int NoArgs(IntPtr self);
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)] private delegate int WaitFn(IntPtr self, uint ms);
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)] private delegate int InterestFn(IntPtr self, ulong interest, ulong queued);
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)] private delegate int EventsFn(IntPtr self, uint count, ref SpEvent e, out uint fetched);
+        [UnmanagedFunctionPointer(CallingConvention.StdCall)] private delegate int TextFn(IntPtr self, uint start, uint count, int replace, out IntPtr text, IntPtr attributes);
+
+        private static T Fn<T>(IntPtr obj, int slot) { return Marshal.GetDelegateForFunctionPointer<T>(Slot(obj, slot)); }
+
+        // ISpNotifySource: 7 and 8. ISpEventSource: 10 and 11.
+        public static int SetNotifyWin32Event(IntPtr ctx) { return Fn<NoArgs>(ctx, 7)(ctx); }
+        public static int WaitForNotifyEvent(IntPtr ctx, uint ms) { return Fn<WaitFn>(ctx, 8)(ctx, ms); }
+        public static int SetInterest(IntPtr ctx, ulong interest, ulong queued) { return Fn<InterestFn>(ctx, 10)(ctx, interest, queued); }
+
+        // One event off the queue at a time; false once it is empty. The caller clears each one.
+        public static bool Next(IntPtr ctx, out SpEvent e)
+        {
+            e = default;
+            return Fn<EventsFn>(ctx, 11)(ctx, 1, ref e, out uint n) >= 0 && n == 1;
+        }
+
+        // The whole phrase of a recognition or hypothesis result (ISpPhrase::GetText, slot 5), or
+        // "" when it has none. The text is the caller's to free, so it is freed here once copied.
+        public static string Text(IntPtr result)
+        {
+            if (result == IntPtr.Zero) return "";
+            if (Fn<TextFn>(result, 5)(result, 0, 0xFFFFFFFF, 1, out IntPtr p, IntPtr.Zero) < 0 || p == IntPtr.Zero) return "";
+            try { return Marshal.PtrToStringUni(p) ?? ""; }
+            finally { Marshal.FreeCoTaskMem(p); }
+        }
+
         // Lets go of whatever an event's parameter holds: an interface is released, a pointer or a
         // string is freed.
         public static void Clear(ref SpEvent e)
@@ -58,6 +89,20 @@ namespace StreetTalkMod
             }
             catch { }
         }
+    }
+
+    // SPEVENT as SAPI fills it. The stream number and offset are never read.
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct SpEvent
+    {
+        private uint _idAndType;   // low 16 bits the event id, high 16 the lParam type
+        private uint _stream;
+        private ulong _offset;
+        public IntPtr WParam;
+        public IntPtr LParam;
+
+        public int Id { get { return (int)(_idAndType & 0xFFFF); } }
+        public int ParamType { get { return (int)(_idAndType >> 16); } }
     }
 
     // One finished piece of microphone speech.

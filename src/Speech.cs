@@ -619,6 +619,26 @@ internal static partial class Speech
         }
     }
 
+    // Hands every queued event to Handle, letting go of what each one holds once handled.
+    private static void Drain()
+    {
+        if (_ctxNative == 0) return;
+        while (SapiNative.Next(_ctxNative, out SpEvent e))
+        {
+            try { Handle(ref e); }
+            finally { SapiNative.Clear(ref e); }
+        }
+    }
+
+    // Lets go of all that InitReco built, so its failure path and Shutdown leave nothing behind.
+    private static void FreeReco()
+    {
+        if (_ctxNative != 0) { try { System.Runtime.InteropServices.Marshal.Release(_ctxNative); } catch { } _ctxNative = 0; }
+        _notify = false;
+        try { if (_fileIn != null) Com.Call(_fileIn, "Close"); } catch { }
+        Com.Free(ref _fileIn); Com.Free(ref _grammar); Com.Free(ref _ctx); Com.Free(ref _reco);
+    }
+
     private static void Finish(bool report)
     {
         Mode was = _mode;
@@ -728,4 +748,11 @@ internal static partial class Speech
         Voices.Clear();
         Com.Free(ref _direct); Com.Free(ref _voice);
     }
+}
+
+// How one person sounds: which voice of their sex (Pick), and SAPI's pitch and rate steps.
+internal sealed class VoiceSpec
+{
+    public bool Female;
+    public int Pick, Pitch, Rate;
 }

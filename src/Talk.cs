@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using PrivonorCommon;
+using FybCommon;
 using Il2CppFishNet.Connection;
 using Il2CppFishNet.Object;
 using Il2CppInterop.Runtime.InteropTypes;

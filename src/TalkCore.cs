@@ -3,6 +3,9 @@ using FybCommon;
 using MelonLoader;
 using UnityEngine;
 
+// How MelonLoader finds the mod and what it calls it.
+[assembly: MelonInfo(typeof(StreetTalkMod.TalkCore), "Street Talk", "1.0", null)]
+
 namespace StreetTalkMod;
 
 public sealed class TalkCore : MelonMod
