@@ -27,6 +27,10 @@ public static class Game
     public static MelonMod Mod;
     public static readonly Dictionary<string, NPC> Town = new(StringComparer.OrdinalIgnoreCase);
     public static Camera Eye;
+    // Frames keep to real time, so an AI server's answer arrives as it would in the game.
+    public static bool RealTime = true;
+    static readonly System.Diagnostics.Stopwatch Wall = System.Diagnostics.Stopwatch.StartNew();
+    static double _due;
     static string _screen = "";
     static float _minute;
 
@@ -56,10 +60,12 @@ public static class Game
         Add<NPC>("nora_quinn", "Nora", "Quinn", 0, 3).Gender = Il2CppScheduleOne.Core.Avatar.EGender.Female;
         var benji = Add<Dealer>("benji_coleman", "Benji", "Coleman", 3, 3);
         benji.IsRecruited = true; benji.Cash = 420;
+        for (int i = 0; i < 3; i++) benji.AssignedCustomers.Add(new Customer());
         Add<PoliceOfficer>("officer_ramos", "Dale", "Ramos", -3, 3);
         Add<NPC>("otto_berg", "Otto", "Berg", 10, -10);
 
         Mod.OnInitializeMelon();
+        MelonPreferences.Save();   // the loader writes every entry out once the mods have started
         Frames(5);
         Load();
     }
@@ -140,6 +146,12 @@ public static class Game
     {
         for (int i = 0; i < n; i++)
         {
+            if (RealTime)
+            {
+                double now = Wall.Elapsed.TotalSeconds;
+                if (_due > now) Thread.Sleep(TimeSpan.FromSeconds(_due - now));
+                _due = Math.Max(_due, now) + Step;
+            }
             Time.frameCount++;
             Time.unscaledTime += Step;
             Clock();

@@ -91,6 +91,7 @@ namespace MelonLoader
         {
             var doc = MelonPreferences.Read();
             var t = doc.ContainsKey(Identifier) ? doc.GetSubTable(Identifier) : new TomlTable();
+            t.ForceNoInline = true;
             foreach (var e in _entries) t.PutValue(e.Identifier, e.Toml(), true);
             doc.PutValue(Identifier, t, true);
             Directory.CreateDirectory(Path.GetDirectoryName(MelonPreferences.FilePath));
