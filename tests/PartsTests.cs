@@ -368,7 +368,10 @@ public class FybCommonTests
         Assert.False(PlayerSingleton<Il2CppScheduleOne.PlayerScripts.PlayerMovement>.Instance.CanMove);
         Town.Run("release Z", "type hi", "press Y");
         Assert.Equal("hiy", Talk.TypeText);
-        Town.Run("press Escape");
+        // Escape closes it, and Y the very next frame still doesn't open it again.
+        Input.Pressed.Add(KeyCode.Escape); Game.Frames(1);
+        Input.Pressed.Add(KeyCode.Y); Game.Frames(1);
+        Assert.False(Talk.TypingOpen);
         Assert.True(PlayerSingleton<Il2CppScheduleOne.PlayerScripts.PlayerMovement>.Instance.CanMove);
     }
 }
