@@ -13,11 +13,9 @@ namespace MelonLoader
     public sealed class MelonInfoAttribute : Attribute
     {
         public MelonInfoAttribute(Type type, string name, string version, string author, string downloadLink = null)
-        { SystemType = type; Name = name; Version = version; Author = author; }
+        { SystemType = type; Name = name; }
         public Type SystemType { get; }
         public string Name { get; }
-        public string Version { get; }
-        public string Author { get; }
     }
 
     // The loader creates the mod, gives it its logger and calls these.
@@ -69,9 +67,15 @@ namespace MelonLoader
     public sealed class MelonPreferences_Category
     {
         private readonly List<MelonPreferences_Entry> _entries = new();
-        internal MelonPreferences_Category(string id, string displayName) { Identifier = id; DisplayName = displayName; }
+        // The file's table for this category, read once when the category is made.
+        private readonly TomlTable _saved;
+        internal MelonPreferences_Category(string id, string displayName)
+        {
+            Identifier = id;
+            var doc = MelonPreferences.Read();
+            if (doc.ContainsKey(id)) _saved = doc.GetSubTable(id);
+        }
         public string Identifier { get; }
-        public string DisplayName { get; }
 
         // An entry already in the file takes the file's value.
         public MelonPreferences_Entry<T> CreateEntry<T>(string identifier, T default_value, string display_name = null,
@@ -80,8 +84,7 @@ namespace MelonLoader
             var e = (MelonPreferences_Entry<T>)_entries.Find(x => x.Identifier == identifier);
             if (e != null) return e;
             e = new MelonPreferences_Entry<T> { Identifier = identifier, Value = default_value };
-            var doc = MelonPreferences.Read();
-            if (doc.ContainsKey(Identifier) && doc.GetSubTable(Identifier).TryGetValue(identifier, out TomlValue v))
+            if (_saved != null && _saved.TryGetValue(identifier, out TomlValue v))
                 try { e.Value = TomletMain.To<T>(v); } catch { }
             _entries.Add(e);
             return e;
