@@ -741,8 +741,9 @@ internal static class Brain
 
     // ---- names ------------------------------------------------------
 
-    /// <summary>The name they just told you, or null.</summary>
-    private static string ToldName(Ctx c)
+    /// <summary>The name they just told you, or null. "it is X" counts only as the answer to
+    /// their name question (nameAsked).</summary>
+    private static string ToldName(Ctx c, bool nameAsked = false)
     {
         // A name from a phrase like "my name is X", or from a whole line like "i am X". Null when
         // the word is shorter than two letters or is an ordinary word.
@@ -751,7 +752,7 @@ internal static class Brain
         string candidate = null;
         if (explicitName.Success)
         {
-            if (!u.Norm.Contains(" it is ") || c.M.Pending == Ask.Name)
+            if (!u.Norm.Contains(" it is ") || nameAsked)
             {
                 candidate = explicitName.Groups[1].Value;
             }
@@ -1384,7 +1385,7 @@ internal static class Brain
                 if (No(u) || u.Any(new[] { "not telling", "none of your business", "why do you want", "why", "nobody", "secret" }))
                     return Pick(c, "meetsecret", Lines.MeetSecret);
                 // "my name is dude", "i go by jamie", "call me boss", or just "dude"
-                string named = ToldName(c) ?? BareName(u);
+                string named = ToldName(c, true) ?? BareName(u);
                 // Null lets the line continue through the normal rules.
                 return named == null ? null : Introduced(c, named);
             case Ask.HowAreYou:
