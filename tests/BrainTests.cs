@@ -93,8 +93,22 @@ public class BrainTests
         Assert.Null(m.D.PlayerName);
         Assert.Contains("Sam", Say(m, s, "I am Sam").Text);
         Assert.Equal("Sam", m.D.PlayerName);
+        // A random follow-up "So what do you do?" would take the next line as a job.
+        m.Pending = Ask.None;
         Say(m, s, "My name is Zed");
         Assert.Equal("Zed", m.D.PlayerName);
+    }
+
+    [Fact]
+    public void ItIs_IsANameOnlyWhenTheyAskedForIt()
+    {
+        var s = Sit(); var m = Mind(s);
+        m.Pending = Ask.Name;
+        Say(m, s, "it is zorp");
+        Assert.Equal("Zorp", m.D.PlayerName);
+        s = Sit(); m = Mind(s);
+        Say(m, s, "it is zorp");
+        Assert.Null(m.D.PlayerName);
     }
 
     [Theory]
@@ -121,6 +135,9 @@ public class BrainTests
         Say(m, s, "can you swim");
         Assert.True(Used(m, "ansyes") || Used(m, "ansno") || Used(m, "ansmaybe"));
         Assert.True(m.D.Topics.ContainsKey("swim"));
+        // The answer may end with a follow-up question drawn at random; "What's your name?" would
+        // take any reply holding "why" as a refusal, so none is left pending.
+        m.Pending = Ask.None;
         Say(m, s, "why is the sky blue");
         Assert.True(Used(m, "answh"));
     }
