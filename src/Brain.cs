@@ -201,8 +201,8 @@ internal static class Brain
         m.Settle(s);
         var u = Utterance.Parse(said);
         var c = new Ctx { M = m, S = s, T = m.T, R = Rng, U = u };
-        // The greeting is stripped for matching, but u keeps the full parse, and that is what is
-        // stored as LastSaidNorm.
+        // The greeting is stripped for matching, and LastSaidNorm is stored stripped too, so the
+        // repeat check compares like with like.
         c.U = u.WithoutGreeting(out var greeted);
         c.Greeted = greeted;
         c.Fam = m.Familiarity(s);
@@ -228,7 +228,7 @@ internal static class Brain
         // this one.
         m.LastHeard = Time.unscaledTime;
         m.LastSeen = Time.unscaledTime;
-        m.LastSaidNorm = u.Norm;
+        m.LastSaidNorm = c.U.Norm;
         return r;
     }
 
@@ -1295,7 +1295,7 @@ internal static class Brain
             string w = Words.Short(identity.Groups[1].Value, 3);
             // "fan of" lines are left for the like rule, and "a bit" or "a little" lines for the
             // feeling rule.
-            if (!w.StartsWith("fan of ") && !w.StartsWith("big fan of ") && w.Length > 1 && !w.StartsWith("bit") && !w.StartsWith("little"))
+            if (!w.StartsWith("fan of ") && !w.StartsWith("big fan of") && w.Length > 1 && !w.StartsWith("bit") && !w.StartsWith("little"))
             {
                 // The article follows the first letter: "artist" gives "an artist".
                 string article = "aeiou".IndexOf(w[0]) >= 0 ? "an " : "a ";

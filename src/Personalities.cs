@@ -302,7 +302,7 @@ namespace StreetTalkMod
                 mt => name + " " + Third(mt.Groups[1].Value));
             // "do " and "have " keep their trailing space, so "doing" and "haven't" are not
             // touched here. "haven't" has its own replacement.
-            t = t.Replace(name + " am", name + " is").Replace(name + " don't", name + " doesn't")
+            t = Regex.Replace(t, Regex.Escape(name) + @" am\b", mt => name + " is").Replace(name + " don't", name + " doesn't")
                  .Replace(name + " do ", name + " does ").Replace(name + " have ", name + " has ")
                  .Replace(name + " haven't", name + " hasn't").Replace(name + " were", name + " was");
             return t;

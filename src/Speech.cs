@@ -276,9 +276,10 @@ internal static partial class Speech
         }
 
         Exception lastErr = null;
-        // Up to three tries, each dropping the voice that failed. The loop stops once recording is
-        // known not to work.
-        for (int attempt = 0; attempt < 3 && !_memoryBroken; attempt++)
+        var dropped = new List<VoiceToken>();
+        // Up to three tries, each dropping the voice that failed; until recording has worked once,
+        // every voice gets its try. The loop stops once recording is known not to work.
+        for (int attempt = 0; (attempt < 3 || !_memoryOk) && !_memoryBroken; attempt++)
         {
             var tok = PickVoice(v);
             try
@@ -286,6 +287,8 @@ internal static partial class Speech
                 SpokenQueue.Enqueue(ToMemory(id, Xml(text, PitchFor(v, tok)), tok, v));
                 // After one successful recording, later failures never switch to direct speech.
                 _memoryOk = true;
+                // Recording works, so the voices that failed before this one were broken.
+                foreach (var d in dropped) { object o = d.Token; Com.Free(ref o); }
                 return;
             }
             catch (Exception e)
@@ -295,14 +298,17 @@ internal static partial class Speech
                 if (tok != null && Voices.Count > 1)
                 {
                     Voices.Remove(tok);
+                    if (_memoryOk) { object o = tok.Token; Com.Free(ref o); } else dropped.Add(tok);
                     RefreshNames();
                     Log($"The Windows voice \"{ShortName(tok.Name)}\" didn't work ({Com.Why(e)}); nobody will use it.");
                     continue;
                 }
                 if (!_memoryOk)
                 {
-                    // Recording to memory wasn't possible at all on this machine: speak
-                    // straight to the speakers from here on.
+                    // Recording to memory wasn't possible at all on this machine, so the voices
+                    // dropped on the way weren't at fault: they come back and speak straight to
+                    // the speakers from here on.
+                    Voices.AddRange(dropped); RefreshNames();
                     _memoryBroken = true;
                     Log("Couldn't record the Windows voice (" + Com.Why(e) + "); it will speak straight to your speakers instead.");
                 }

@@ -454,7 +454,7 @@ internal static class Talk
     {
         while (Ai.Answers.TryDequeue(out var a))
         {
-            if (a.Ticket >= _testTicket) { AiTestResult(a); continue; }
+            if (a.Ticket > TestTickets) { AiTestResult(a); continue; }
             Session s = null;
             foreach (var x in Sessions.Values) if (x.AiTicket == a.Ticket) { s = x; break; }
             if (s != null) FinishAi(s, a);
@@ -821,9 +821,10 @@ internal static class Talk
 
     private static readonly string[] ScriptedPrefixes = { "pf_", "club_", "htf_", "turf_", "ft_", "sn_", "gr_", "lab_", "ps_" };
 
-    // Test tickets count up from here, so an answer at or above it belongs to a test rather than
+    // Test tickets count up from TestTickets, so an answer above it belongs to a test rather than
     // to a conversation.
-    private static int _testTicket = 1000000;
+    private const int TestTickets = 1000000;
+    private static int _testTicket = TestTickets;
     /// <summary>
     /// Starting at -1000 lets the first warning show straight away.
     /// </summary>
@@ -894,7 +895,7 @@ internal static class Talk
         // from the old one. Drop them quietly rather than letting the queue back up.
         while (Speech.HeardQueue.TryDequeue(out var h)) if (h.Test) SelfTestResult(h);
         while (Speech.SpokenQueue.TryDequeue(out _)) { }
-        while (Ai.Answers.TryDequeue(out var a)) if (a.Ticket >= _testTicket) AiTestResult(a);
+        while (Ai.Answers.TryDequeue(out var a)) if (a.Ticket > TestTickets) AiTestResult(a);
     }
 
     private static void DrainLogs() { while (Speech.LogQueue.TryDequeue(out var l)) TalkCore.Log?.Msg(l); }
