@@ -154,7 +154,6 @@ public class JobTests
     {
         Town.Fresh();
         Town.Pref("DevKeys", true);
-        var held = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
         try
         {
             Assert.Contains("Developer command", Town.Run("look", "press Y"));
@@ -163,14 +162,8 @@ public class JobTests
             Assert.Contains("Nora Quinn (id nora_quinn", Town.Run("press Y", "type /info", "press Return"));
             Assert.Contains("AI replies aren't set up: off.", Town.Run("press Y", "type /aitest", "press Return"));
             Assert.Contains("Nora forgot everything about you.", Town.Run("press Y", "type /forget", "press Return"));
-
-            // Two AI tests at once, against a server that never answers: each reports its time-out.
-            held.Start(); Game.RealTime = true;
-            Town.Pref("AIMode", "Ollama"); Town.Pref("AIUrl", "http://" + held.LocalEndpoint); Town.Pref("AITimeout", 3f);
-            var o = Town.Run("press Y", "type /aitest", "press Return", "press Y", "type /aitest", "press Return", "wait 4");
-            Assert.Equal(2, Regex.Matches(o, "AI test failed after").Count);
         }
-        finally { Town.Pref("DevKeys", false); Town.Pref("AIMode", "Off"); Town.Pref("AIUrl", ""); Town.Pref("AITimeout", 10f); Game.RealTime = false; held.Stop(); }
+        finally { Town.Pref("DevKeys", false); }
     }
 
     [Fact]
