@@ -453,9 +453,8 @@ internal static partial class Speech
             Com.Call(_grammar, "DictationSetState", 0);   // inactive
 
             _ctxNative = SapiNative.Context(_ctx);
-            // end of stream, sound start/end, phrase start, recognition, hypothesis,
-            // false recognition, audio level
-            ulong events = SapiNative.Mask(new[] { 34, 35, 36, 37, 38, 39, 43, 50 });
+            ulong events = SapiNative.Mask(SapiNative.EndStream, SapiNative.SoundStart, SapiNative.SoundEnd, SapiNative.PhraseStart,
+                SapiNative.Recognition, SapiNative.Hypothesis, SapiNative.FalseRecognition, SapiNative.AudioLevel);
             int hr = SapiNative.SetInterest(_ctxNative, events, events);
             if (hr < 0) throw new InvalidOperationException($"the recognizer wouldn't report what it hears (0x{hr:X8})");
             // Without the notify event, Poll falls back to a fixed 30 ms sleep.
@@ -582,17 +581,17 @@ internal static partial class Speech
     {
         switch (e.Id)
         {
-            case 35: // sound start
+            case SapiNative.SoundStart:
                 _sound = true;
                 break;
-            case 34: // end of stream
+            case SapiNative.EndStream:
                 _ended = true;
                 break;
-            case 37: // phrase start
+            case SapiNative.PhraseStart:
                 _inPhrase = true;
                 _sound = true;
                 break;
-            case 38: // recognition
+            case SapiNative.Recognition:
                 string final = SapiNative.Text(e.LParam);
                 if (!string.IsNullOrWhiteSpace(final))
                 {
@@ -603,7 +602,7 @@ internal static partial class Speech
                 _inPhrase = false;
                 Partial = Said.ToString();
                 break;
-            case 39: // hypothesis
+            case SapiNative.Hypothesis:
                 string hyp = SapiNative.Text(e.LParam);
                 if (!string.IsNullOrWhiteSpace(hyp))
                 {
@@ -613,10 +612,10 @@ internal static partial class Speech
                     Partial = done + hyp.Trim();
                 }
                 break;
-            case 43: // false recognition
+            case SapiNative.FalseRecognition:
                 _inPhrase = false;
                 break;
-            case 50: // audio level
+            case SapiNative.AudioLevel:
                 int lvl = (int)e.WParam.ToInt64();
                 MicLevel = lvl;
                 // The peak level is kept for the report, where above 8 counts as sound.
