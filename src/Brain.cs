@@ -793,17 +793,17 @@ internal static class Brain
         if (keep.Count == 0) return null;
         string first = keep[0];
         // The capital check is ordinal, so the exact capitalized form must be in what was typed.
-        bool firstCaptial = u.Raw.IndexOf(Words.Cap(first), StringComparison.Ordinal) >= 0;
+        bool firstCapital = u.Raw.IndexOf(Words.Cap(first), StringComparison.Ordinal) >= 0;
         if (keep.Count == 2)
         {
             // first [last]: only as the whole line, and only when what stands
             // alone is a name. Two ordinary words is not someone's name.
-            if (!Words.FirstNames.Contains(first) && !(firstCaptial && u.Raw.IndexOf(Words.Cap(keep[1]), StringComparison.Ordinal) >= 0)) return null;
+            if (!Words.FirstNames.Contains(first) && !(firstCapital && u.Raw.IndexOf(Words.Cap(keep[1]), StringComparison.Ordinal) >= 0)) return null;
             // Only the first word is returned: "jo smith" gives "Jo".
             return Words.Cap(first);
         }
         // One word: a name they're known to use, or the whole line was one word.
-        return (Words.FirstNames.Contains(first) || firstCaptial || u.Words.Length == 1) ? Words.Cap(first) : null;
+        return (Words.FirstNames.Contains(first) || firstCapital || u.Words.Length == 1) ? Words.Cap(first) : null;
     }
 
     /// <summary>
@@ -894,10 +894,10 @@ internal static class Brain
     private static string Sorry(Ctx c)
     {
         var m = c.M;
-        // An apology matters only when they are upset or m.Time() is below zero. Forgiving needs
-        // Warm over 0.35 or Warmth over 0.2; it lowers Annoy and Fear and clears IgnoreUntil. The
-        // grudge takes only 0.1 off Annoy.
-        if (m.Annoy > 0.25f || m.Fear > 0.25f || m.Time() < 0)
+        // An apology matters only when they are upset or m.RecentInsult() is below zero. Forgiving
+        // needs Warm over 0.35 or Warmth over 0.2; it lowers Annoy and Fear and clears IgnoreUntil.
+        // The grudge takes only 0.1 off Annoy.
+        if (m.Annoy > 0.25f || m.Fear > 0.25f || m.RecentInsult() < 0)
         {
             if (c.T.Warm > 0.35f || m.D.Warmth > 0.2f)
             {
@@ -1185,7 +1185,7 @@ internal static class Brain
 
     private static string Opinion(Ctx c, string rest)
     {
-        var m = c.M; _ = c.U;
+        var m = c.M;
         string topic = Words.Short(rest, 4);
         // An empty topic, or only a pronoun, gets a noncommittal answer.
         if (topic.Length == 0 || topic == "it" || topic == "that" || topic == "this")

@@ -286,9 +286,9 @@ internal static class Talk
         var list = new List<(KeyCode, char, char)>();
         // This relies on KeyCode.A..Z and Alpha0..9 being consecutive. The shifted digits follow a
         // US layout, so shift+1 gives '!'.
-        for (char c = 'a'; c <= 'z'; c++) list.Add(((KeyCode)(KeyCode.A + (c - 'a')), c, char.ToUpperInvariant(c)));
+        for (char c = 'a'; c <= 'z'; c++) list.Add((KeyCode.A + (c - 'a'), c, char.ToUpperInvariant(c)));
         string shifted = ")!@#$%^&*(";
-        for (int i = 0; i <= 9; i++) list.Add(((KeyCode)(KeyCode.Alpha0 + i), (char)('0' + i), shifted[i]));
+        for (int i = 0; i <= 9; i++) list.Add((KeyCode.Alpha0 + i, (char)('0' + i), shifted[i]));
         list.Add((KeyCode.Space, ' ', ' '));
         list.Add((KeyCode.Minus, '-', '_'));
         list.Add((KeyCode.Equals, '=', '+'));
@@ -599,7 +599,7 @@ internal static class Talk
     {
         var groups = new List<string>();
         if (string.IsNullOrEmpty(text)) return groups;
-        var words = new List<string>();
+        var sentences = new List<string>();
         int start = 0;
         for (int i = 0; i < text.Length; i++)
         {
@@ -611,19 +611,19 @@ internal static class Talk
             if (!end) continue;
             // Ellipses join the next sentence rather than standing on their own line.
             if (c == '.' && i + 1 < text.Length && i > 0 && text[i - 1] == '.') continue;
-            words.Add(text.Substring(start, i + 1 - start).Trim());
+            sentences.Add(text.Substring(start, i + 1 - start).Trim());
             start = i + 1;
         }
         // Trailing words with no closing punctuation still become the last sentence.
-        if (start < text.Length && text.Substring(start).Trim().Length > 0) words.Add(text.Substring(start).Trim());
+        if (start < text.Length && text.Substring(start).Trim().Length > 0) sentences.Add(text.Substring(start).Trim());
 
         var sb = new StringBuilder();
-        foreach (var w in words)
+        foreach (var sentence in sentences)
         {
             // A single sentence longer than max gets a group of its own and is never cut.
-            if (sb.Length > 0 && sb.Length + 1 + w.Length > max) { groups.Add(sb.ToString()); sb.Clear(); }
+            if (sb.Length > 0 && sb.Length + 1 + sentence.Length > max) { groups.Add(sb.ToString()); sb.Clear(); }
             if (sb.Length > 0) sb.Append(' ');
-            sb.Append(w);
+            sb.Append(sentence);
         }
         if (sb.Length > 0) groups.Add(sb.ToString());
         return groups;

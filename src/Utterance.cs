@@ -69,10 +69,10 @@ internal sealed class Utterance
         foreach (char c in text) sb.Append(char.IsLetterOrDigit(c) || c == '\'' || c == '$' ? c : ' ');
 
         var words = new List<string>();
-        foreach (string raw2 in sb.ToString().Split(' ', System.StringSplitOptions.RemoveEmptyEntries))
+        foreach (string token in sb.ToString().Split(' ', System.StringSplitOptions.RemoveEmptyEntries))
         {
             // Quotes around a word are trimmed so that 'hey' still matches the table.
-            string w = raw2.Trim('\'');
+            string w = token.Trim('\'');
             if (w.Length == 0) continue;
 
             if (ExpandMap.TryGetValue(w, out string expanded))
@@ -183,7 +183,7 @@ internal sealed class Utterance
         if (!greeted || start == 0) return this;
         // Raw and Question still describe the whole sentence, greeting included. A sentence that
         // was only a greeting gives an Empty result.
-        var rest = new Utterance { Raw = Raw, Question = Question, Words = System.Runtime.CompilerServices.RuntimeHelpers.GetSubArray(w, start..) };
+        var rest = new Utterance { Raw = Raw, Question = Question, Words = w[start..] };
         rest.Norm = " " + string.Join(" ", rest.Words) + " ";
         return rest;
     }
