@@ -113,7 +113,7 @@ namespace StreetTalkMod
                 // Bars 0-7 are green, 8-10 gold, and the last one red.
                 Color c = on ? (i < bars * 2 / 3 ? new Color(0.45f, 0.9f, 0.5f) : i < bars - 1 ? Gold : new Color(1f, 0.45f, 0.35f))
                              : new Color(1, 1, 1, 0.12f);
-                FybCommon.Ui.Fill(new Rect(bx + i * (bw + barGap), by, bw, barH), c);
+                Ui.Fill(new Rect(bx + i * (bw + barGap), by, bw, barH), c);
             }
 
             string heard = Speech.Partial;

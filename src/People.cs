@@ -67,7 +67,6 @@ internal static class People
         if (cam == null) return null;
         Vector3 eye = cam.position, fwd = cam.forward;
         NPC best = null; float bestScore = float.MaxValue;
-        List<NPC> seen = null;
         try
         {
             Il2CppSystem.Collections.Generic.List<NPC> reg = NPCManager.NPCRegistry;
@@ -93,7 +92,6 @@ internal static class People
                 // On a tie the earlier registry entry stays. Rejecting here first means the
                 // raycast only runs for NPCs that would beat the current best.
                 if (score >= bestScore) continue;
-                (seen ?? (seen = new List<NPC>())).Add(n);
                 if (!Clear(eye, head, n)) continue;
                 best = n; bestScore = score;
             }

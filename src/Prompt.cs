@@ -22,11 +22,11 @@ namespace StreetTalkMod
                 LineData l = m.D.Recent[i];
                 // true marks the player's words and false the character's. Each exchange adds the
                 // player first, then the reply.
-                ask.Turns.Add(new ValueTuple<bool, string>(true, l.You));
-                ask.Turns.Add(new ValueTuple<bool, string>(false, l.Them));
+                ask.Turns.Add((true, l.You));
+                ask.Turns.Add((false, l.Them));
             }
             // The new line always goes last, so the model is answering it.
-            ask.Turns.Add(new ValueTuple<bool, string>(true, said));
+            ask.Turns.Add((true, said));
             return ask;
         }
 
@@ -121,7 +121,7 @@ namespace StreetTalkMod
                 case Role.Customer:
                     if (s.Known)
                         return "You buy product from the person talking to you; you've done " + s.Deliveries + " deals with them." + (s.Addiction > 0.6f ? " You're craving more right now." : "") + " You'd never discuss deals openly in the street. ";
-                    return "You " + t(m).Job + ". ";
+                    return "You " + m.T.Job + ". ";
                 case Role.Worker:
                     // Lowercased so it reads mid-sentence: "Chemist" becomes "chemist".
                     return "You work for the person talking to you as their " + (s.WorkerType.Length > 0 ? s.WorkerType.ToLowerInvariant() : "employee") + "; they're your boss." + (s.Unpaid ? " They haven't paid you today." : "") + " ";
@@ -130,11 +130,11 @@ namespace StreetTalkMod
                 case Role.Fighter:
                     // With a bio, these roles add no line and leave the description to Bio.About
                     // from earlier. A bio with an empty About then says nothing about the role.
-                    return t(m).Bio != null ? "" : "You're a boxer. ";
+                    return m.T.Bio != null ? "" : "You're a boxer. ";
                 case Role.Staff:
-                    return t(m).Bio != null ? "" : "You work in a shop in town. ";
+                    return m.T.Bio != null ? "" : "You work in a shop in town. ";
                 case Role.Cook:
-                    return t(m).Bio != null ? "" : "You cook at a food truck in town. ";
+                    return m.T.Bio != null ? "" : "You cook at a food truck in town. ";
                 case Role.Rival:
                     return "You belong to " + (s.Kind.Length > 0 ? s.Kind : "a gang") + ", a rival gang of the person talking to you. You're hostile and protective of your turf. ";
                 case Role.Guard:
@@ -148,10 +148,8 @@ namespace StreetTalkMod
                 case "cars": return "You sell cars at the car dealership. ";
                 case "realty": return "You're a real estate agent who sells properties and businesses. ";
                 case "fixer": return "You're a fixer who finds workers for people. ";
-                default: return "You " + t(m).Job + ". ";
+                default: return "You " + m.T.Job + ". ";
             }
         }
-
-        private static Traits t(Mind m) { return m.T; }
     }
 }
